@@ -1,0 +1,48 @@
+using System;
+using UnityEngine;
+using System.Collections;
+
+[Serializable]
+public partial class CarCameraScript : MonoBehaviour
+{
+	public CarCameraScript ()
+{
+	distance=6.4f;
+	height=1.4f;
+	rotationDamping=3f;
+	heightDamping=2f;
+	zoomRacio=0.5f;
+	
+}
+	
+	public virtual IEnumerator Start ()
+{
+	yield return new WaitForSeconds(0.01f);
+	car=GameObject.FindGameObjectWithTag("CAM").transform;
+	
+	
+}
+	
+public virtual void FixedUpdate ()
+{
+	float wantedRotationAngle=rotationVector.y;
+	float wantedHeight=car.position.y + height;
+	float currentRotationAngle=transform.eulerAngles.y;
+	float currentHeight=transform.position.y;
+	currentRotationAngle=Mathf.LerpAngle(currentRotationAngle,wantedRotationAngle,rotationDamping * Time.deltaTime);
+	currentHeight=Mathf.Lerp(currentHeight,wantedHeight,heightDamping * Time.deltaTime);
+	Quaternion currentRotation=Quaternion.Euler(0,currentRotationAngle,0);
+	transform.position=car.position;
+	transform.position-=currentRotation * Vector3.forward * distance;
+	Vector3 temp;
+	temp=transform.position;
+	float _temp = currentHeight;
+	temp.y=_temp;
+	transform.position=temp;
+	transform.LookAt(car);
+	rotationVector.y=car.eulerAngles.y;
+	
+	
+}
+	
+}

@@ -1,0 +1,134 @@
+using System;
+using Boo.Lang;
+using UnityEngine;
+
+[Serializable]
+public partial class CarControleScript : MonoBehaviour
+{
+	public CarControleScript ()
+{
+	lowestSteerAtSpeed=50;
+	lowSpeedSteerAngel=10;
+	highSpeedSteerAngel=1;
+	decellarationSpeed=30;
+	maxTorque=50;
+	topSpeed=150;
+	maxReverseSpeed=50;
+	maxBrakeTorque=100;
+	
+}
+	
+	public virtual void Start ()
+{
+	Vector3 tempv=this.GetComponent<Rigidbody>().centerOfMass;
+	float _tempv = -0.3f;
+	tempv.y=_tempv;
+	Vector3 _tempv2;
+	this.GetComponent<Rigidbody>().centerOfMass=_tempv2=tempv;
+	float tempf=0.5f;
+	Vector3 tempv3=this.GetComponent<Rigidbody>().centerOfMass;
+	float _tempv3 = tempf;
+	tempv3.z=_tempv3;
+	Vector3 _tempv4;
+	this.GetComponent<Rigidbody>().centerOfMass=_tempv4=tempv3;
+	
+}
+	
+public virtual void FixedUpdate ()
+{
+	Controle();
+	FLTrans.Rotate(FL.rpm / 60 * 360 * Time.deltaTime,0,0);
+	FRTrans.Rotate(FR.rpm / 60 * 360 * Time.deltaTime,0,0);
+	RLTrans.Rotate(RL.rpm / 60 * 360 * Time.deltaTime,0,0);
+	RRTrans.Rotate(RR.rpm / 60 * 360 * Time.deltaTime,0,0);
+	float tempf=FL.steerAngle - FLTrans.localEulerAngles.z;
+	Vector3 tempv=FLTrans.localEulerAngles;
+	float _tempv = tempf;
+	tempv.y=_tempv;
+	Vector3 _tempv2;
+	FLTrans.localEulerAngles=_tempv2=tempv;
+	float tempff=FR.steerAngle - FRTrans.localEulerAngles.z;
+	Vector3 tempv3=FRTrans.localEulerAngles;
+	float _tempv3 = tempff;
+	tempv3.y=_tempv3;
+	Vector3 _tempv4;
+	FRTrans.localEulerAngles=_tempv4=tempv3;
+	ApplyLocalPositionToVisuals(FL);
+	ApplyLocalPositionToVisuals(FR);
+	ApplyLocalPositionToVisuals(RL);
+	ApplyLocalPositionToVisuals(RR);
+	
+}
+	
+public virtual void Controle ()
+{
+	currentSpeed=6 * RL.radius * RL.rpm * 60 / 1000;
+	currentSpeed=Mathf.Round(currentSpeed);
+	if (currentSpeed < topSpeed)
+	{
+		RR.motorTorque=maxTorque * Input.GetAxis("Vertical");
+		RL.motorTorque=maxTorque * Input.GetAxis("Vertical");
+	}
+	else
+	{
+		RR.motorTorque=0;
+		RL.motorTorque=0;
+	}
+	float stearing=this.GetComponent<Rigidbody>().velocity.magnitude / lowestSteerAtSpeed;
+	float temporarySteerAngel=Mathf.Lerp(lowSpeedSteerAngel,highSpeedSteerAngel,stearing);
+	temporarySteerAngel *= Input.GetAxis("Horizontal");
+	if (Input.GetKey(KeyCode.DownArrow))
+	{
+		RR.brakeTorque=decellarationSpeed * 30;
+		RL.brakeTorque=decellarationSpeed * 30;
+		FR.brakeTorque=decellarationSpeed * 30;
+		FL.brakeTorque=decellarationSpeed * 30;
+		RR.motorTorque=0;
+		RL.motorTorque=0;
+	}
+	else
+	{
+		FR.brakeTorque=0;
+		FL.brakeTorque=0;
+		HandBrake();
+	}
+	FL.steerAngle=temporarySteerAngel;
+	FR.steerAngle=temporarySteerAngel;
+	
+}
+	
+public virtual void ApplyLocalPositionToVisuals (WheelCollider collider)
+{
+	Transform visualWheel=collider.transform.parent.transform.Find("wheel");
+	Vector3 position;
+	position=default(Vector3);
+	global::UnityEngine.Quaternion quaternion;
+	quaternion=default(global::UnityEngine.Quaternion);
+	collider.GetWorldPose(out position,out quaternion);
+	visualWheel.position=position;
+	visualWheel.rotation=quaternion;
+	
+}
+	
+public virtual void HandBrake ()
+{
+	if (Input.GetButton("Jump"))
+	braked=true;
+	else
+	braked=false;
+	if (braked)
+	{
+		FR.brakeTorque=maxBrakeTorque;
+		FL.brakeTorque=maxBrakeTorque;
+		RR.motorTorque=0;
+		RL.motorTorque=0;
+	}
+	else
+	{
+		FR.brakeTorque=0;
+		FL.brakeTorque=0;
+	}
+	
+}
+	
+}
