@@ -5,6 +5,9 @@ using System.Collections;
 [Serializable]
 public partial class AndroidControls : MonoBehaviour
 {
+	public GameObject Car;
+	public bool Gas, Brake, EBrake;
+	
 	public virtual IEnumerator Start ()
 {
 	yield return new WaitForSeconds(0.01f);

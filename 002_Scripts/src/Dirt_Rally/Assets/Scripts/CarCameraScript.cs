@@ -5,6 +5,10 @@ using System.Collections;
 [Serializable]
 public partial class CarCameraScript : MonoBehaviour
 {
+	public Transform car;
+	public float distance, height, rotationDamping, heightDamping, zoomRacio;
+	public Vector3 rotationVector;
+	
 	public CarCameraScript ()
 {
 	distance=6.4f;

@@ -5,6 +5,11 @@ using UnityEngine;
 [Serializable]
 public partial class CarControleScript : MonoBehaviour
 {
+	public WheelCollider FL, FR, RL, RR;
+	public Transform FLTrans, FRTrans, RLTrans, RRTrans;
+	public float lowestSteerAtSpeed, lowSpeedSteerAngel, highSpeedSteerAngel, decellarationSpeed, maxTorque, topSpeed, maxReverseSpeed, maxBrakeTorque, currentSpeed;
+	public bool braked;
+	
 	public CarControleScript ()
 {
 	lowestSteerAtSpeed=50;

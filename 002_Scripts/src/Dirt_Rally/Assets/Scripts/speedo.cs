@@ -5,6 +5,10 @@ using global::System.Collections.Generic;
 [Serializable]
 public partial class Speedo : MonoBehaviour
 {
+	public Texture2D dialTex, needleTex;
+	public Vector2 dialPos;
+	public float topSpeed, stopAngle, topSpeedAngle, speed;
+	
 	public virtual void OnGUI ()
 {
 	GUI.DrawTexture(new Rect(dialPos.x,dialPos.y,dialTex.width,dialTex.height),dialTex);
