@@ -11,54 +11,14 @@ var scene = Scene.Build();
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-	var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-	if (words.Length == 0) continue;
-	if (!int.TryParse(words[0], out int steps)) { Console.Error.WriteLine("not a number of steps: " + words[0]); continue; }
-	bool gas = false, brake = false, ebrake = false, air = false;
-	float speed = 0, side = 0, rpm = 0, forwardSlip = 0, sidewaysSlip = 0;
-	Input.keys.Clear();
-	Input.acceleration = new Vector3();
-	Application.platform = RuntimePlatform.WindowsEditor;
-	foreach (var word in words.Skip(1))
-	{
-		var parts = word.Split('=');
-		var value = parts.Length > 1 ? parts[1].Split(',').Select(float.Parse).ToArray() : null;
-		switch (parts[0])
-		{
-			case "gas": gas = true; break;
-			case "brake": brake = true; break;
-			case "ebrake": ebrake = true; break;
-			case "air": air = true; break;
-			case "tilt": Application.platform = RuntimePlatform.Android; Input.acceleration.x = value[0]; break;
-			case "speed": speed = value[0]; break;
-			case "side": side = value[0]; break;
-			case "rpm": rpm = value[0]; break;
-			case "slip": forwardSlip = value[0]; sidewaysSlip = value[1]; break;
-			default:
-				if (Enum.TryParse(word, out KeyCode key) && Enum.IsDefined(key)) Input.keys.Add(key);
-				else Console.Error.WriteLine("unknown word: " + word);
-				break;
-		}
-	}
-	scene.controls.SetGas(gas);
-	scene.controls.SetBrake(brake);
-	scene.controls.SetEBrake(ebrake);
-	scene.car.GetComponent<Rigidbody>().velocity = scene.other.GetComponent<Rigidbody>().velocity = new Vector3(side, 0, speed);
-	foreach (var wheel in scene.wheels)
-	{
-		wheel.rpm = rpm;
-		wheel.hit = air ? new WheelHit() : new WheelHit { collider = wheel, forwardSlip = forwardSlip, sidewaysSlip = sidewaysSlip };
-	}
-	Engine.Run(steps);
-
+	if (!scene.Play(line)) continue;
 	var car = scene.car;
 	var engine = car.GetComponent<AudioSource>();
-	var needle = GUI.screen.FindLast(drawn => drawn.texture == scene.speedo.needleTex).matrix;
-	GUI.screen.Clear();
 	Console.WriteLine($"Car: G={car.G} Speed={car.Speed} RPM={car.RPM:0} R={car.R} Clutch={car.Clutch} Gas={car.Gas} Brake={car.Brake} EBrake={car.EBrake} EngineTorque={car.EngineTorque} pitch={engine.pitch:0.##} volume={engine.volume:0.##}");
 	Console.WriteLine("  wheels (motor, brake, steer, smoke, skid): " + string.Join(" ", scene.wheels.Take(4).Select(Wheel)));
+	Console.WriteLine($"Scoring: score={scene.scoring.score:0.##}");
 	Console.WriteLine($"Camera: position={scene.cam.transform.position} yaw={scene.cam.transform.eulerAngles.y:0.#}");
-	Console.WriteLine($"Speedo: needle={MathF.Atan2(needle.m10, needle.m00) * 180 / MathF.PI:0.#}");
+	Console.WriteLine($"Speedo: needle={scene.Needle():0.#}");
 	Console.WriteLine($"CarControle: currentSpeed={scene.other.currentSpeed} " + string.Join(" ", scene.wheels.Skip(4).Select(Wheel)));
 }
 
@@ -68,7 +28,7 @@ static string Wheel(WheelCollider w)
 	return $"{w.transform.parent.gameObject.name}({w.motorTorque:0}, {w.brakeTorque:0}, {w.steerAngle:0.#}, {w.transform.Find("Smoke").GetComponent<ParticleSystem>().emitted}, {skid.a:0.##})";
 }
 
-// The scene that Unity would load: the player's car, the touch buttons, the chase camera, the speedometer and a second car.
+// The scene that Unity would load: the player's car, the touch buttons, the chase camera, the speedometer, a second car and the drift score.
 public class Scene
 {
 	public Car car;
@@ -76,6 +36,7 @@ public class Scene
 	public CarCameraScript cam;
 	public Speedo speedo;
 	public CarControleScript other;
+	public Scoring scoring;
 	public List<WheelCollider> wheels = new List<WheelCollider>();
 
 	public static Scene Build()
@@ -111,7 +72,62 @@ public class Scene
 		(other.FL, other.FR, other.RL, other.RR) = (scene.wheels[4], scene.wheels[5], scene.wheels[6], scene.wheels[7]);
 		(other.FLTrans, other.FRTrans, other.RLTrans, other.RRTrans) = (meshes[0], meshes[1], meshes[2], meshes[3]);
 
+		scene.scoring = new GameObject("Scoring") { tag = "Scoring" }.AddComponent<Scoring>();
 		return scene;
+	}
+
+	// One input line: a number of steps, then the words for what holds during them. False when the line holds no steps.
+	public bool Play(string line)
+	{
+		var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return false;
+		if (!int.TryParse(words[0], out int steps)) { Console.Error.WriteLine("not a number of steps: " + words[0]); return false; }
+		bool gas = false, brake = false, ebrake = false, air = false;
+		float speed = 0, side = 0, rpm = 0, forwardSlip = 0, sidewaysSlip = 0;
+		Input.keys.Clear();
+		Input.acceleration = new Vector3();
+		Application.platform = RuntimePlatform.WindowsEditor;
+		foreach (var word in words.Skip(1))
+		{
+			try
+			{
+				var parts = word.Split('=');
+				var value = parts.Length > 1 ? parts[1].Split(',').Select(float.Parse).ToArray() : null;
+				switch (parts[0])
+				{
+					case "gas": gas = true; break;
+					case "brake": brake = true; break;
+					case "ebrake": ebrake = true; break;
+					case "air": air = true; break;
+					case "tilt": Input.acceleration.x = value[0]; Application.platform = RuntimePlatform.Android; break;
+					case "speed": speed = value[0]; break;
+					case "side": side = value[0]; break;
+					case "rpm": rpm = value[0]; break;
+					case "slip": (forwardSlip, sidewaysSlip) = (value[0], value[1]); break;
+					default: Input.keys.Add(Enum.IsDefined(typeof(KeyCode), word) ? Enum.Parse<KeyCode>(word) : throw new FormatException()); break;
+				}
+			}
+			catch (Exception) { Console.Error.WriteLine("unknown word: " + word); }
+		}
+		controls.SetGas(gas);
+		controls.SetBrake(brake);
+		controls.SetEBrake(ebrake);
+		car.GetComponent<Rigidbody>().velocity = other.GetComponent<Rigidbody>().velocity = new Vector3(side, 0, speed);
+		foreach (var wheel in wheels)
+		{
+			wheel.rpm = rpm;
+			wheel.hit = air ? new WheelHit() : new WheelHit { collider = wheel, forwardSlip = forwardSlip, sidewaysSlip = sidewaysSlip };
+		}
+		Engine.Run(steps);
+		return true;
+	}
+
+	// The speedometer needle's angle on the screen that OnGUI drew; the screen is cleared for the next frames.
+	public float Needle()
+	{
+		var needle = GUI.screen.FindLast(drawn => drawn.texture == speedo.needleTex).matrix;
+		GUI.screen.Clear();
+		return MathF.Atan2(needle.m10, needle.m00) * 180 / MathF.PI;
 	}
 
 	Transform[] AddWheels(GameObject body)

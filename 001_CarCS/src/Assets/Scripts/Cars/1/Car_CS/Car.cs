@@ -222,6 +222,7 @@ public class Car : MonoBehaviour
 		
 		//================================For PC Input========================================
 		if(Application.platform == RuntimePlatform.WindowsEditor) {
+			Main();
 			if(Input.GetKey(KeyCode.RightArrow)) Xaxis = 1;
 			if(Input.GetKey(KeyCode.LeftArrow)) Xaxis = -1;
 			if(!Input.GetKey(KeyCode.LeftArrow) && !Input.GetKey(KeyCode.RightArrow)) Xaxis = 0;
