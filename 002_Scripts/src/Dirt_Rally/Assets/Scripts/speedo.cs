@@ -11,6 +11,7 @@ public partial class Speedo : MonoBehaviour
 	
 	public virtual void OnGUI ()
 {
+	speed=GameObject.FindGameObjectWithTag("Player").GetComponent<Car>().Speed;
 	GUI.DrawTexture(new Rect(dialPos.x,dialPos.y,dialTex.width,dialTex.height),dialTex);
 	Vector2 speedoCentre=new Vector2(dialPos.x + dialTex.width / 2,dialPos.y + dialTex.height / 2);
 	Matrix4x4 matrixBackup=GUI.matrix;
