@@ -135,21 +135,21 @@ public class Scene
 		var meshes = new List<Transform>();
 		foreach (var name in new[] { "FL", "FR", "RL", "RR" })
 		{
-			var wheel = Child(body, name, new Vector3());
+			var wheel = Child(body, name);
 			var collider = Child(wheel, "Collider", new Vector3(name[1] == 'L' ? -0.8f : 0.8f, 0.35f, name[0] == 'F' ? 1.3f : -1.3f));
 			var wheelCollider = collider.AddComponent<WheelCollider>();
 			wheelCollider.radius = 0.35f;
 			wheels.Add(wheelCollider);
-			var smoke = Child(collider, "Smoke", new Vector3());
+			var smoke = Child(collider, "Smoke");
 			smoke.AddComponent<ParticleSystem>();
 			smoke.AddComponent<AudioSource>().volume = 0;
-			Child(collider, "Skid", new Vector3()).AddComponent<TrailRenderer>().material = new Material();
-			meshes.Add(Child(wheel, "wheel", new Vector3()).transform);
+			Child(collider, "Skid").AddComponent<TrailRenderer>().material = new Material();
+			meshes.Add(Child(wheel, "wheel").transform);
 		}
 		return meshes.ToArray();
 	}
 
-	static GameObject Child(GameObject parent, string name, Vector3 position)
+	static GameObject Child(GameObject parent, string name, Vector3 position = default)
 	{
 		var child = new GameObject(name);
 		child.transform.parent = parent.transform;

@@ -164,7 +164,7 @@ namespace UnityEngine
 		{
 			Transform t = this;
 			foreach (var name in path.Split('/'))
-				if ((t = t?.children.Find(c => c.gameObject.name == name)) == null) return null;
+				if ((t = t.children.Find(c => c.gameObject.name == name)) == null) return null;
 			return t;
 		}
 
