@@ -58,6 +58,8 @@ public class DirtRallyTests
 		scene.Play("1 DownArrow");
 		Assert.Equal(900, other.FL.brakeTorque);
 		Assert.Equal(900, other.RR.brakeTorque);
+		scene.Play("1");
+		Assert.Equal(0, other.RL.brakeTorque);
 		scene.Play("1 Space UpArrow rpm=100");
 		Assert.Equal(100, other.FR.brakeTorque);
 		Assert.Equal(0, other.RL.motorTorque);

@@ -95,6 +95,8 @@ public virtual void Controle ()
 	{
 		FR.brakeTorque=0;
 		FL.brakeTorque=0;
+		RR.brakeTorque=0;
+		RL.brakeTorque=0;
 		HandBrake();
 	}
 	FL.steerAngle=temporarySteerAngel;
