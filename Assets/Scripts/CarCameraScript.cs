@@ -38,10 +38,8 @@ public virtual void FixedUpdate ()
 	Quaternion currentRotation=Quaternion.Euler(0,currentRotationAngle,0);
 	transform.position=car.position;
 	transform.position-=currentRotation * Vector3.forward * distance;
-	Vector3 temp;
-	temp=transform.position;
-	float _temp = currentHeight;
-	temp.y=_temp;
+	Vector3 temp=transform.position;
+	temp.y=currentHeight;
 	transform.position=temp;
 	transform.LookAt(car);
 	rotationVector.y=car.eulerAngles.y;

@@ -25,17 +25,12 @@ public partial class CarControleScript : MonoBehaviour
 	
 	public virtual void Start ()
 {
-	Vector3 tempv=this.GetComponent<Rigidbody>().centerOfMass;
-	float _tempv = -0.3f;
-	tempv.y=_tempv;
-	Vector3 _tempv2;
-	this.GetComponent<Rigidbody>().centerOfMass=_tempv2=tempv;
-	float tempf=0.5f;
-	Vector3 tempv3=this.GetComponent<Rigidbody>().centerOfMass;
-	float _tempv3 = tempf;
-	tempv3.z=_tempv3;
-	Vector3 _tempv4;
-	this.GetComponent<Rigidbody>().centerOfMass=_tempv4=tempv3;
+	Vector3 centerOfMass=this.GetComponent<Rigidbody>().centerOfMass;
+	centerOfMass.y=-0.3f;
+	this.GetComponent<Rigidbody>().centerOfMass=centerOfMass;
+	centerOfMass=this.GetComponent<Rigidbody>().centerOfMass;
+	centerOfMass.z=0.5f;
+	this.GetComponent<Rigidbody>().centerOfMass=centerOfMass;
 	
 }
 	
@@ -46,18 +41,12 @@ public virtual void FixedUpdate ()
 	FRTrans.Rotate(FR.rpm / 60 * 360 * Time.deltaTime,0,0);
 	RLTrans.Rotate(RL.rpm / 60 * 360 * Time.deltaTime,0,0);
 	RRTrans.Rotate(RR.rpm / 60 * 360 * Time.deltaTime,0,0);
-	float tempf=FL.steerAngle - FLTrans.localEulerAngles.z;
-	Vector3 tempv=FLTrans.localEulerAngles;
-	float _tempv = tempf;
-	tempv.y=_tempv;
-	Vector3 _tempv2;
-	FLTrans.localEulerAngles=_tempv2=tempv;
-	float tempff=FR.steerAngle - FRTrans.localEulerAngles.z;
-	Vector3 tempv3=FRTrans.localEulerAngles;
-	float _tempv3 = tempff;
-	tempv3.y=_tempv3;
-	Vector3 _tempv4;
-	FRTrans.localEulerAngles=_tempv4=tempv3;
+	Vector3 FLAngles=FLTrans.localEulerAngles;
+	FLAngles.y=FL.steerAngle - FLTrans.localEulerAngles.z;
+	FLTrans.localEulerAngles=FLAngles;
+	Vector3 FRAngles=FRTrans.localEulerAngles;
+	FRAngles.y=FR.steerAngle - FRTrans.localEulerAngles.z;
+	FRTrans.localEulerAngles=FRAngles;
 	ApplyLocalPositionToVisuals(FL);
 	ApplyLocalPositionToVisuals(FR);
 	ApplyLocalPositionToVisuals(RL);
@@ -108,9 +97,7 @@ public virtual void ApplyLocalPositionToVisuals (WheelCollider collider)
 {
 	Transform visualWheel=collider.transform.parent.transform.Find("wheel");
 	Vector3 position;
-	position=default(Vector3);
-	global::UnityEngine.Quaternion quaternion;
-	quaternion=default(global::UnityEngine.Quaternion);
+	Quaternion quaternion;
 	collider.GetWorldPose(out position,out quaternion);
 	visualWheel.position=position;
 	visualWheel.rotation=quaternion;
