@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using global::System.Collections.Generic;
 
 [Serializable]
 public partial class Speedo : MonoBehaviour
