@@ -205,14 +205,14 @@ public class Car : MonoBehaviour
 		
 		
 		//======================================Drifting======================================
-		WheelHit hit = new WheelHit();
 		WheelHit RLhit = new WheelHit();
+		WheelHit RRhit = new WheelHit();
 		
 		if(Speed > 30){												//Drifting over 30 km/h
-		RR.GetGroundHit(out RLhit);
-		RL.GetGroundHit(out hit);
-		if(RLhit.collider != null && hit.collider != null){//If Right Wheel and Left Wheel on Ground
-		if(Mathf.Abs(RLhit.sidewaysSlip) > 0.3f || Mathf.Abs(hit.sidewaysSlip) > 0.3f)//If Drifting - Slip > 0.3
+		RR.GetGroundHit(out RRhit);
+		RL.GetGroundHit(out RLhit);
+		if(RRhit.collider != null && RLhit.collider != null){//If Right Wheel and Left Wheel on Ground
+		if(Mathf.Abs(RRhit.sidewaysSlip) > 0.3f || Mathf.Abs(RLhit.sidewaysSlip) > 0.3f)//If Drifting - Slip > 0.3
 		GameObject.FindGameObjectWithTag("Scoring").SendMessage("Drifting", Mathf.Abs(localVel.x));
 		 
 		}
@@ -228,7 +228,7 @@ public class Car : MonoBehaviour
 			if(!Input.GetKey(KeyCode.LeftArrow) && !Input.GetKey(KeyCode.RightArrow)) Xaxis = 0;
 		}
 		
-		else Xaxis = (float)Input.acceleration.x;
+		else Xaxis = Input.acceleration.x;
 		//================================For PC End==========================================
 		
 		
